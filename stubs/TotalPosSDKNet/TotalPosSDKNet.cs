@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using EGlobal.TotalPosSDKNet.Interfaz.Authorizer;
 using EGlobal.TotalPosSDKNet.Interfaz.Catalog;
 using EGlobal.TotalPosSDKNet.Interfaz.Exceptions;
 using EGlobal.TotalPosSDKNet.Interfaz.Layout;
