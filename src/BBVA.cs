@@ -114,8 +114,7 @@ namespace BBVAbridge
                 Respuesta respuesta = peticion.Autorizar();
                 // The SDK response is serialized whole, so the caller sees every public field of
                 // Respuesta.
-                string json = JsonConvert.SerializeObject(respuesta, Formatting.Indented);
-                return json;
+                return JsonConvert.SerializeObject(respuesta, Formatting.Indented);
             }
             catch (PeticionException pe)
             {
