@@ -31,7 +31,7 @@ namespace BBVAbridge
                 Dictionary<ParametroOperacion, Object> parametros = new Dictionary<ParametroOperacion, Object>();
                 parametros.Add(ParametroOperacion.Referencia, referencia);
                 peticion = new Peticion();
-                peticion.SetAfiliacion(afiliacion, dolar == true ? Moneda.USD : Moneda.MXN);
+                peticion.SetAfiliacion(afiliacion, dolar ? Moneda.USD : Moneda.MXN);
                 peticion.SetTerminal(numterminal, macterminal);
                 peticion.Operador = operador;
                 // The timestamp uses local time in yyyyMMddHHmmss form, e.g. 20240105093000 for
